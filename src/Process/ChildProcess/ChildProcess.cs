@@ -1,0 +1,220 @@
+using RalreNex.Daemon.Windows.Bridge.Hardware.Processor;
+using RalreNex.Daemon.Windows.Bridge.Process.ChildProcess.io;
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Threading;
+
+namespace RalreNex.Daemon.Windows.Bridge.Process.ChildProcess
+{
+    /// <summary>
+    /// A process started by this library, with redirected I/O and callbacks run once it has exited.
+    /// </summary>
+    public class ChildProcess
+    {
+        private int id;
+        private User user;
+        private readonly Io io;
+        private System.Diagnostics.Process native;
+        private string workingDirectory;
+        private bool exited;
+
+        private readonly List<OnExitCallbackDelegate> onExitCallbacks = new List<OnExitCallbackDelegate>();
+
+        public ChildProcess()
+        {
+            io = new Io(this);
+        }
+
+        public int GetId()
+        {
+            return id;
+        }
+
+        public void SetId(int id)
+        {
+            this.id = id;
+        }
+
+        public User GetUser()
+        {
+            return user;
+        }
+
+        public void SetUser(User user)
+        {
+            this.user = user;
+        }
+
+        public string GetWorkingDirectory()
+        {
+            return workingDirectory;
+        }
+
+        public bool HasWorkingDirectory()
+        {
+            return workingDirectory != null;
+        }
+
+        public void SetWorkingDirectory(string directory)
+        {
+            workingDirectory = directory;
+        }
+
+        public void SetProcessorAffinity(Processor[] processors)
+        {
+            GetProcess().SetProcessorAffinity(processors);
+        }
+
+        public Io GetIo()
+        {
+            return io;
+        }
+
+        public void Spawn(string fileName, string arguments)
+        {
+            native = new System.Diagnostics.Process();
+            native.StartInfo.FileName = fileName;
+            native.StartInfo.Arguments = arguments;
+            // Redirecting the standard streams and starting under other credentials both need
+            // UseShellExecute to be false.
+            native.StartInfo.UseShellExecute = false;
+            native.StartInfo.CreateNoWindow = true;
+            native.StartInfo.RedirectStandardError = true;
+            native.StartInfo.RedirectStandardInput = true;
+            native.StartInfo.RedirectStandardOutput = true;
+            // The account's profile is loaded so that programs which rely on per-user settings
+            // find them.
+            native.StartInfo.LoadUserProfile = true;
+            native.StartInfo.ErrorDialog = false;
+            native.Exited += (object sender, EventArgs args) => { };
+
+            if (HasWorkingDirectory())
+            {
+                native.StartInfo.WorkingDirectory = GetWorkingDirectory();
+            }
+
+            User user = GetUser();
+
+            if (user != null)
+            {
+                native.StartInfo.UserName = user.GetName();
+                native.StartInfo.Password = user.GetSecurePasswordString();
+            }
+
+            native.Start();
+
+            // The ID is stored at start time so that later lookups by ID still work.
+            SetId(native.Id);
+
+            // Waiting for exit runs on its own thread so that Spawn returns at once.
+            new Thread(ListenForExit).Start();
+            GetIo().listen();
+        }
+
+        public void Stop()
+        {
+            Kill();
+        }
+
+        public void Kill()
+        {
+            try
+            {
+                // The Win32Exception catch covers native.Kill as well, so an access-denied error
+                // there skips the children too.
+                native.Kill();
+
+                // There is no way to kill super user processes without higher permissions.
+                GetChildren().ForEach(process =>
+                {
+                    if (!process.HasExited())
+                    {
+                        process.Kill();
+                    }
+                });
+            }
+            catch (Win32Exception exception)
+            {
+                // The error is matched on its message text, so a system with another display
+                // language rethrows it.
+                if (exception.Message != "Access is denied")
+                {
+                    throw;
+                }
+            }
+        }
+
+        public int GetExitCode()
+        {
+            return native.ExitCode;
+        }
+
+        public void Delete()
+        {
+            // Only removes the object from the registry; it neither kills the process nor releases
+            // the native handle.
+            ChildProcesses.GetAll().Remove(this);
+        }
+
+        public bool HasExited()
+        {
+            return this.exited;
+        }
+
+        private void SetHasExited(bool hasExited)
+        {
+            this.exited = hasExited;
+        }
+
+        public void WaitForExit()
+        {
+            if (!HasExited())
+            {
+                // The flag is checked and then the callback is added, so an exit between the two
+                // steps leaves WaitOne with no signal.
+                AutoResetEvent autoResetEvent = new AutoResetEvent(false);
+
+                OnExit(() => { autoResetEvent.Set(); });
+
+                autoResetEvent.WaitOne();
+            }
+        }
+
+        private Process GetProcess()
+        {
+            return Processes.Get(GetId());
+        }
+
+        public List<Process> GetChildren()
+        {
+            return GetProcess().GetChildren();
+        }
+
+        public void OnExit(OnExitCallbackDelegate callback)
+        {
+            this.onExitCallbacks.Add(callback);
+        }
+
+        public System.Diagnostics.Process GetNative()
+        {
+            return native;
+        }
+
+        private void ListenForExit()
+        {
+            native.WaitForExit();
+
+            // Ensure that all output from the process was read.
+            GetIo().waitForEndOfStream();
+
+            // The flag is set only after output has drained, so anyone who sees HasExited can read
+            // all of the output.
+            SetHasExited(true);
+
+            onExitCallbacks.ForEach(callback => callback.Invoke());
+        }
+
+        public delegate void OnExitCallbackDelegate();
+    }
+}
