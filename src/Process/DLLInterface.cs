@@ -10,7 +10,7 @@ namespace RalreNex.Daemon.Windows.Bridge.Process
     /// Each entry point wraps one process operation, catches every exception into the result, and
     /// returns its handle.
     /// </summary>
-    class DLLInterface
+    public class DLLInterface
     {
         public static ulong GetAllProcesses()
         {

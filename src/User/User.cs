@@ -71,6 +71,13 @@ namespace RalreNex.Daemon.Windows.Bridge.User
 
         public void setHomeDirectory(string directoryPath)
         {
+            DirectoryEntry directoryEntry = getDirectoryEntry();
+
+            // The new home is cached on the entry until CommitChanges saves it.
+            directoryEntry.InvokeSet("HomeDirectory", new object[] { directoryPath });
+            directoryEntry.CommitChanges();
+
+            directoryEntry.Close();
         }
 
         private DirectoryEntry getDirectoryEntry()

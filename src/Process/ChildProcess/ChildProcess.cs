@@ -107,9 +107,10 @@ namespace RalreNex.Daemon.Windows.Bridge.Process.ChildProcess
             // The ID is stored at start time so that later lookups by ID still work.
             SetId(native.Id);
 
-            // Waiting for exit runs on its own thread so that Spawn returns at once.
-            new Thread(ListenForExit).Start();
+            // The readers start first, as waiting for exit joins them; waiting runs on its own
+            // thread so that Spawn returns at once.
             GetIo().listen();
+            new Thread(ListenForExit).Start();
         }
 
         public void Stop()
@@ -121,12 +122,16 @@ namespace RalreNex.Daemon.Windows.Bridge.Process.ChildProcess
         {
             try
             {
+                // Children are found before the kill, because afterwards the system may give them
+                // another parent.
+                List<Process> children = GetChildren();
+
                 // The Win32Exception catch covers native.Kill as well, so an access-denied error
                 // there skips the children too.
                 native.Kill();
 
                 // There is no way to kill super user processes without higher permissions.
-                GetChildren().ForEach(process =>
+                children.ForEach(process =>
                 {
                     if (!process.HasExited())
                     {

@@ -12,7 +12,7 @@ namespace RalreNex.Daemon.Windows.Bridge.Process.ChildProcess.io
         private readonly ChildProcess childProcess;
 
         /// <summary>
-        /// Both reader threads add to this list, which has no lock around it.
+        /// Both reader threads add to this list, under a lock on it.
         /// </summary>
         private readonly List<OutputItem> output = new List<OutputItem>();
         private readonly List<OnOutputCallbackDelegate> onOutputCallbacks = new List<OnOutputCallbackDelegate>();
@@ -31,7 +31,10 @@ namespace RalreNex.Daemon.Windows.Bridge.Process.ChildProcess.io
 
         private void addOutput(OutputItem outputItem)
         {
-            getOutput().Add(outputItem);
+            lock (output)
+            {
+                getOutput().Add(outputItem);
+            }
         }
 
         public void onOutput(OnOutputCallbackDelegate callbackDelegate)
@@ -91,5 +94,7 @@ namespace RalreNex.Daemon.Windows.Bridge.Process.ChildProcess.io
                     .ForEach(callback => callback.Invoke(outputItem));
             }
         }
+
+        public delegate void OnOutputCallbackDelegate(OutputItem outputItem);
     }
 }
