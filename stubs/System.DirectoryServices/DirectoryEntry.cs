@@ -12,17 +12,13 @@ namespace System.DirectoryServices
     /// </summary>
     public class DirectoryEntry
     {
-        private readonly string path;
-        private readonly string name;
+        private string name;
         private string homeDirectory;
 
-        public DirectoryEntry(string path) : this(path, null) { }
-
-        private DirectoryEntry(string path, string name)
-        {
-            this.path = path;
-            this.name = name;
-        }
+        /// <summary>
+        /// The path names this computer's container, the only one the stand-in knows.
+        /// </summary>
+        public DirectoryEntry(string path) { }
 
         public DirectoryEntries Children
         {
@@ -39,7 +35,10 @@ namespace System.DirectoryServices
             // getent fails where the passwd database has no such account.
             Run("getent", "passwd " + childName, null);
 
-            return new DirectoryEntry(path.Replace(",computer", "/" + childName + ",user"), childName);
+            DirectoryEntry account = new DirectoryEntry(null);
+            account.name = childName;
+
+            return account;
         }
 
         /// <summary>
