@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using RalreNex.Daemon.Windows.Bridge.Process.ChildProcess;
 using RalreNex.Daemon.Windows.Bridge.Process.ChildProcess.io;
 using Xunit;
@@ -28,6 +29,24 @@ namespace RalreNex.Daemon.Windows.Bridge.Tests
             Assert.Equal(new[] { "/", "got input" }, received.Where(item => !item.IsError()).Select(item => item.GetText()));
             Assert.Equal(new[] { "warning" }, received.Where(item => item.IsError()).Select(item => item.GetText()));
             Assert.Equal(received.Count, child.GetIo().getOutput().Count);
+        }
+
+        [Fact]
+        public void OutputCallbacksCanBeAddedWhileTheChildWrites()
+        {
+            ChildProcess child = ChildProcesses.Create();
+            child.Spawn("seq", "1 100000");
+
+            for (int i = 0; i < 20; i++)
+            {
+                child.GetIo().onOutput(item => { });
+                Thread.Sleep(5);
+            }
+
+            // A reader that fails stops draining the pipe, so the child would never exit.
+            Helpers.WaitUntil(child.HasExited);
+
+            Assert.Equal(100000, child.GetIo().getOutput().Count);
         }
 
         [Fact]

@@ -37,12 +37,15 @@ namespace RalreNex.Daemon.Windows.Bridge.Tests
 
         public static void WaitUntil(Func<bool> condition)
         {
-            for (int i = 0; i < 200 && !condition(); i++)
+            bool met = condition();
+
+            for (int i = 0; i < 200 && !met; i++)
             {
                 Thread.Sleep(50);
+                met = condition();
             }
 
-            Assert.True(condition());
+            Assert.True(met);
         }
     }
 }

@@ -42,6 +42,8 @@ namespace RalreNex.Daemon.Windows.Bridge.Tests
                 Assert.Contains(all, process => (int)process["id"] == sleep.Id && (string)process["name"] == "sleep");
                 Assert.Equal(sleep.Id, (int)one["id"]);
                 Assert.Equal("sleep", (string)one["name"]);
+                Assert.EndsWith("/sleep", (string)one["fileName"]);
+                Assert.Equal(new[] { "30" }, one["arguments"].ToObject<string[]>());
             }
         }
 

@@ -27,8 +27,8 @@ namespace RalreNex.Daemon.Windows.Bridge.Process
                     ProcessResult processResult = new ProcessResult();
                     processResult.id = process.GetId();
                     processResult.name = process.GetName();
-                    // StartInfo only holds data for processes started through that same object, so
-                    // for a process looked up by ID these fields are usually empty.
+                    // The working directory comes from StartInfo, which only holds data for
+                    // processes started through that same object, so here it is usually empty.
                     processResult.fileName = process.GetFileName();
                     processResult.arguments = process.GetArguments();
                     processResult.workingDirectory = process.GetWorkingDirectory();

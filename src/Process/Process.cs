@@ -38,18 +38,26 @@ namespace RalreNex.Daemon.Windows.Bridge.Process
 
         public string GetFileName()
         {
-            return GetNative().StartInfo.FileName;
+            // StartInfo holds data only for a process that the same object started, so the path is
+            // read from WMI; it is null where the process may not be read.
+            return (string)GetWin32Process()["ExecutablePath"];
         }
 
         public string[] GetArguments()
         {
-            // Split with no arguments breaks on whitespace, so a quoted argument with spaces comes
-            // back in pieces.
-            return GetNative().StartInfo.Arguments.Split();
+            // The arguments follow the program in the WMI command line, which quotes the program
+            // when its path holds spaces. Split with no arguments breaks on whitespace, so a quoted
+            // argument with spaces comes back in pieces.
+            string commandLine = Convert.ToString(GetWin32Process()["CommandLine"]);
+            int programEnd = commandLine.StartsWith("\"") ? commandLine.IndexOf('"', 1) + 1 : commandLine.IndexOf(' ');
+
+            return commandLine.Substring(programEnd > 0 ? programEnd : commandLine.Length).Trim().Split();
         }
 
         public string GetWorkingDirectory()
         {
+            // Neither Windows nor WMI offers the working directory of another process, so this is
+            // empty unless the same object started the process.
             return GetNative().StartInfo.WorkingDirectory;
         }
 
@@ -85,18 +93,37 @@ namespace RalreNex.Daemon.Windows.Bridge.Process
 
             // WMI is used because System.Diagnostics.Process does not expose the parent process
             // ID.
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher(String.Format(
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(String.Format(
                 "Select * From Win32_Process Where ParentProcessID={0}", GetId()
-            ));
-
-            foreach (ManagementObject process in searcher.Get())
+            )))
+            using (ManagementObjectCollection processes = searcher.Get())
             {
-                int childId = Convert.ToInt32(process["ProcessID"]);
+                foreach (ManagementObject process in processes)
+                {
+                    int childId = Convert.ToInt32(process["ProcessID"]);
 
-                childProcesses.Add(Processes.Get(childId));
+                    childProcesses.Add(Processes.Get(childId));
+                }
             }
 
             return childProcesses;
+        }
+
+        private ManagementObject GetWin32Process()
+        {
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(String.Format(
+                "Select * From Win32_Process Where ProcessID={0}", GetId()
+            )))
+            using (ManagementObjectCollection processes = searcher.Get())
+            {
+                foreach (ManagementObject process in processes)
+                {
+                    return process;
+                }
+            }
+
+            // As GetNative does, this throws ArgumentException if no process has the ID.
+            throw new ArgumentException(String.Format("Process with an Id of {0} is not running.", GetId()));
         }
 
         public ProcessThreads GetThreads()
@@ -202,7 +229,7 @@ namespace RalreNex.Daemon.Windows.Bridge.Process
         {
             System.Diagnostics.Process nativeProcess = process.GetNative();
 
-            int ramMb = 0;
+            long ramMb = 0;
 
             // The counter instance is picked by process name, so with several same-named processes
             // it reads the first instance.
@@ -215,7 +242,7 @@ namespace RalreNex.Daemon.Windows.Bridge.Process
             {
                 // Whole megabytes are kept and the rest is dropped; for example, 1,572,864 bytes
                 // gives 1.
-                ramMb = Convert.ToInt32(performanceCounter.NextValue()) / (1024 * 1024);
+                ramMb = Convert.ToInt64(performanceCounter.NextValue()) / (1024 * 1024);
             }
 
             return ramMb;

@@ -176,13 +176,16 @@ namespace RalreNex.Daemon.Windows.Bridge.Process.ChildProcess
         {
             if (!HasExited())
             {
-                // The flag is checked and then the callback is added, so an exit between the two
-                // steps leaves WaitOne with no signal.
                 AutoResetEvent autoResetEvent = new AutoResetEvent(false);
 
                 OnExit(() => { autoResetEvent.Set(); });
 
-                autoResetEvent.WaitOne();
+                // The flag is checked again once the callback is added, as an exit in between runs
+                // the callbacks without it.
+                if (!HasExited())
+                {
+                    autoResetEvent.WaitOne();
+                }
             }
         }
 
@@ -198,7 +201,10 @@ namespace RalreNex.Daemon.Windows.Bridge.Process.ChildProcess
 
         public void OnExit(OnExitCallbackDelegate callback)
         {
-            this.onExitCallbacks.Add(callback);
+            lock (onExitCallbacks)
+            {
+                this.onExitCallbacks.Add(callback);
+            }
         }
 
         public System.Diagnostics.Process GetNative()
@@ -217,7 +223,16 @@ namespace RalreNex.Daemon.Windows.Bridge.Process.ChildProcess
             // all of the output.
             SetHasExited(true);
 
-            onExitCallbacks.ForEach(callback => callback.Invoke());
+            // The callbacks run from a copy taken under the lock that OnExit adds under, so a
+            // callback added meanwhile misses the copy only when it can already see the flag.
+            List<OnExitCallbackDelegate> callbacks;
+
+            lock (onExitCallbacks)
+            {
+                callbacks = new List<OnExitCallbackDelegate>(onExitCallbacks);
+            }
+
+            callbacks.ForEach(callback => callback.Invoke());
         }
 
         public delegate void OnExitCallbackDelegate();

@@ -39,7 +39,10 @@ namespace RalreNex.Daemon.Windows.Bridge.Process.ChildProcess.io
 
         public void onOutput(OnOutputCallbackDelegate callbackDelegate)
         {
-            this.onOutputCallbacks.Add(callbackDelegate);
+            lock (onOutputCallbacks)
+            {
+                this.onOutputCallbacks.Add(callbackDelegate);
+            }
         }
 
         public void sendInput(string input)
@@ -76,8 +79,15 @@ namespace RalreNex.Daemon.Windows.Bridge.Process.ChildProcess.io
 
                 addOutput(outputItem);
 
-                this.onOutputCallbacks
-                    .ForEach(callback => callback.Invoke(outputItem));
+                // The callbacks run from a copy taken under the lock that onOutput adds under.
+                List<OnOutputCallbackDelegate> callbacks;
+
+                lock (onOutputCallbacks)
+                {
+                    callbacks = new List<OnOutputCallbackDelegate>(onOutputCallbacks);
+                }
+
+                callbacks.ForEach(callback => callback.Invoke(outputItem));
             }
         }
 
@@ -90,8 +100,15 @@ namespace RalreNex.Daemon.Windows.Bridge.Process.ChildProcess.io
 
                 addOutput(outputItem);
 
-                this.onOutputCallbacks
-                    .ForEach(callback => callback.Invoke(outputItem));
+                // The callbacks run from a copy taken under the lock that onOutput adds under.
+                List<OnOutputCallbackDelegate> callbacks;
+
+                lock (onOutputCallbacks)
+                {
+                    callbacks = new List<OnOutputCallbackDelegate>(onOutputCallbacks);
+                }
+
+                callbacks.ForEach(callback => callback.Invoke(outputItem));
             }
         }
 
