@@ -93,17 +93,13 @@ namespace RalreNex.Daemon.Windows.Bridge.Process
 
             // WMI is used because System.Diagnostics.Process does not expose the parent process
             // ID.
-            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(String.Format(
+            foreach (ManagementObject process in GetWin32Processes(String.Format(
                 "Select * From Win32_Process Where ParentProcessID={0}", GetId()
             )))
-            using (ManagementObjectCollection processes = searcher.Get())
             {
-                foreach (ManagementObject process in processes)
-                {
-                    int childId = Convert.ToInt32(process["ProcessID"]);
+                int childId = Convert.ToInt32(process["ProcessID"]);
 
-                    childProcesses.Add(Processes.Get(childId));
-                }
+                childProcesses.Add(Processes.Get(childId));
             }
 
             return childProcesses;
@@ -111,19 +107,30 @@ namespace RalreNex.Daemon.Windows.Bridge.Process
 
         private ManagementObject GetWin32Process()
         {
-            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(String.Format(
+            ManagementObject process = GetWin32Processes(String.Format(
                 "Select * From Win32_Process Where ProcessID={0}", GetId()
-            )))
-            using (ManagementObjectCollection processes = searcher.Get())
+            )).FirstOrDefault();
+
+            if (process == null)
             {
-                foreach (ManagementObject process in processes)
-                {
-                    return process;
-                }
+                // As GetNative does, this throws ArgumentException if no process has the ID.
+                throw new ArgumentException(String.Format("Process with an Id of {0} is not running.", GetId()));
             }
 
-            // As GetNative does, this throws ArgumentException if no process has the ID.
-            throw new ArgumentException(String.Format("Process with an Id of {0} is not running.", GetId()));
+            return process;
+        }
+
+        /// <summary>
+        /// The searcher and the rows it returns hold WMI resources until they are disposed; the
+        /// objects themselves stay readable.
+        /// </summary>
+        private static List<ManagementObject> GetWin32Processes(string query)
+        {
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(query))
+            using (ManagementObjectCollection processes = searcher.Get())
+            {
+                return processes.Cast<ManagementObject>().ToList();
+            }
         }
 
         public ProcessThreads GetThreads()

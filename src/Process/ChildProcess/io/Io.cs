@@ -15,7 +15,13 @@ namespace RalreNex.Daemon.Windows.Bridge.Process.ChildProcess.io
         /// Both reader threads add to this list, under a lock on it.
         /// </summary>
         private readonly List<OutputItem> output = new List<OutputItem>();
-        private readonly List<OnOutputCallbackDelegate> onOutputCallbacks = new List<OnOutputCallbackDelegate>();
+
+        /// <summary>
+        /// onOutput replaces this list with a longer copy instead of adding to it, so the reader
+        /// threads loop over a list that nobody changes.
+        /// </summary>
+        private volatile List<OnOutputCallbackDelegate> onOutputCallbacks = new List<OnOutputCallbackDelegate>();
+        private readonly object onOutputLock = new object();
 
         private readonly List<Thread> listenerThreads = new List<Thread>();
 
@@ -39,9 +45,9 @@ namespace RalreNex.Daemon.Windows.Bridge.Process.ChildProcess.io
 
         public void onOutput(OnOutputCallbackDelegate callbackDelegate)
         {
-            lock (onOutputCallbacks)
+            lock (onOutputLock)
             {
-                this.onOutputCallbacks.Add(callbackDelegate);
+                this.onOutputCallbacks = new List<OnOutputCallbackDelegate>(onOutputCallbacks) { callbackDelegate };
             }
         }
 
@@ -79,15 +85,8 @@ namespace RalreNex.Daemon.Windows.Bridge.Process.ChildProcess.io
 
                 addOutput(outputItem);
 
-                // The callbacks run from a copy taken under the lock that onOutput adds under.
-                List<OnOutputCallbackDelegate> callbacks;
-
-                lock (onOutputCallbacks)
-                {
-                    callbacks = new List<OnOutputCallbackDelegate>(onOutputCallbacks);
-                }
-
-                callbacks.ForEach(callback => callback.Invoke(outputItem));
+                this.onOutputCallbacks
+                    .ForEach(callback => callback.Invoke(outputItem));
             }
         }
 
@@ -100,15 +99,8 @@ namespace RalreNex.Daemon.Windows.Bridge.Process.ChildProcess.io
 
                 addOutput(outputItem);
 
-                // The callbacks run from a copy taken under the lock that onOutput adds under.
-                List<OnOutputCallbackDelegate> callbacks;
-
-                lock (onOutputCallbacks)
-                {
-                    callbacks = new List<OnOutputCallbackDelegate>(onOutputCallbacks);
-                }
-
-                callbacks.ForEach(callback => callback.Invoke(outputItem));
+                this.onOutputCallbacks
+                    .ForEach(callback => callback.Invoke(outputItem));
             }
         }
 
