@@ -14,7 +14,7 @@ namespace RalreNex.Daemon.Windows.Bridge.Process
     {
         public static ulong GetAllProcesses()
         {
-            Result.Result result = RalreNex.Daemon.Windows.Bridge.Result.Results.Create();
+            Result.Result result = Results.Create();
 
             try
             {
@@ -22,7 +22,7 @@ namespace RalreNex.Daemon.Windows.Bridge.Process
                 // process that exits in between throws and turns the whole list into an error.
                 List<ProcessResult> processResults = new List<ProcessResult>();
 
-                foreach (RalreNex.Daemon.Windows.Bridge.Process.Process process in Processes.GetAll())
+                foreach (Process process in Processes.GetAll())
                 {
                     ProcessResult processResult = new ProcessResult();
                     processResult.id = process.GetId();
@@ -49,11 +49,11 @@ namespace RalreNex.Daemon.Windows.Bridge.Process
 
         public static ulong GetProcess(int id)
         {
-            Result.Result result = RalreNex.Daemon.Windows.Bridge.Result.Results.Create();
+            Result.Result result = Results.Create();
 
             try
             {
-                RalreNex.Daemon.Windows.Bridge.Process.Process process = Processes.Get(id);
+                Process process = Processes.Get(id);
 
                 ProcessResult processResult = new ProcessResult();
                 processResult.id = process.GetId();
@@ -97,7 +97,7 @@ namespace RalreNex.Daemon.Windows.Bridge.Process
 
             try
             {
-                RalreNex.Daemon.Windows.Bridge.Process.Process process = Processes.Get(id);
+                Process process = Processes.Get(id);
 
                 result.SetValue(process.HasExited());
             }
@@ -116,7 +116,7 @@ namespace RalreNex.Daemon.Windows.Bridge.Process
 
             try
             {
-                RalreNex.Daemon.Windows.Bridge.Process.Process process = Processes.Get(id);
+                Process process = Processes.Get(id);
 
                 // Children are killed too, as Process.Kill does it recursively.
                 process.Kill();
@@ -137,7 +137,7 @@ namespace RalreNex.Daemon.Windows.Bridge.Process
 
             try
             {
-                RalreNex.Daemon.Windows.Bridge.Process.Process process = Processes.Get(id);
+                Process process = Processes.Get(id);
 
                 // This call blocks for about half a second while it samples CPU time.
                 result.SetValue(process.GetResourceUsage().GetCpuPercentage());
@@ -157,7 +157,7 @@ namespace RalreNex.Daemon.Windows.Bridge.Process
 
             try
             {
-                RalreNex.Daemon.Windows.Bridge.Process.Process process = Processes.Get(id);
+                Process process = Processes.Get(id);
 
                 // The cast lets the RAM figure be read back through the double getter.
                 result.SetValue((double)process.GetResourceUsage().GetRamMb());
@@ -177,10 +177,10 @@ namespace RalreNex.Daemon.Windows.Bridge.Process
 
             try
             {
-                RalreNex.Daemon.Windows.Bridge.Process.Process process = Processes.Get(id);
+                Process process = Processes.Get(id);
                 List<string> children = new List<string>();
 
-                foreach (RalreNex.Daemon.Windows.Bridge.Process.Process childProcess in process.GetChildren())
+                foreach (Process childProcess in process.GetChildren())
                 {
                     children.Add(childProcess.GetId().ToString());
                 }
@@ -203,11 +203,11 @@ namespace RalreNex.Daemon.Windows.Bridge.Process
         /// </summary>
         public static ulong SetProcessProcessorAffinity(int id, long mask)
         {
-            Result.Result result = RalreNex.Daemon.Windows.Bridge.Result.Results.Create();
+            Result.Result result = Results.Create();
 
             try
             {
-                RalreNex.Daemon.Windows.Bridge.Process.Process process = Processes.Get(id);
+                Process process = Processes.Get(id);
 
                 process.SetProcessorAffinity(mask);
             }
@@ -222,11 +222,11 @@ namespace RalreNex.Daemon.Windows.Bridge.Process
 
         public static ulong getProcessPriority(int id)
         {
-            Result.Result result = RalreNex.Daemon.Windows.Bridge.Result.Results.Create();
+            Result.Result result = Results.Create();
 
             try
             {
-                RalreNex.Daemon.Windows.Bridge.Process.Process process = Processes.Get(id);
+                Process process = Processes.Get(id);
 
                 result.SetValue(process.GetPriority());
             }
@@ -241,11 +241,11 @@ namespace RalreNex.Daemon.Windows.Bridge.Process
 
         public static ulong SetProcessPriority(int id, int priority)
         {
-            Result.Result result = RalreNex.Daemon.Windows.Bridge.Result.Results.Create();
+            Result.Result result = Results.Create();
 
             try
             {
-                RalreNex.Daemon.Windows.Bridge.Process.Process process = Processes.Get(id);
+                Process process = Processes.Get(id);
                 ProcessPriorityClass processPriorityClass = ProcessPriorityClass.Normal;
                 // An integer that matches no priority class value leaves the process at Normal
                 // rather than failing.
