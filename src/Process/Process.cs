@@ -22,7 +22,7 @@ namespace RalreNex.Daemon.Windows.Bridge.Process
         public Process(int id)
         {
             this.id = id;
-            this.threads = new ProcessThread.ProcessThreads(this);
+            this.threads = new ProcessThreads(this);
             this.resourceUsage = new ResourceUsage(this);
         }
 
@@ -236,8 +236,6 @@ namespace RalreNex.Daemon.Windows.Bridge.Process
         {
             System.Diagnostics.Process nativeProcess = process.GetNative();
 
-            long ramMb = 0;
-
             // The counter instance is picked by process name, so with several same-named processes
             // it reads the first instance.
             using (PerformanceCounter performanceCounter = new PerformanceCounter
@@ -249,10 +247,8 @@ namespace RalreNex.Daemon.Windows.Bridge.Process
             {
                 // Whole megabytes are kept and the rest is dropped; for example, 1,572,864 bytes
                 // gives 1.
-                ramMb = Convert.ToInt64(performanceCounter.NextValue()) / (1024 * 1024);
+                return Convert.ToInt64(performanceCounter.NextValue()) / (1024 * 1024);
             }
-
-            return ramMb;
         }
     }
 }
