@@ -27,10 +27,10 @@ namespace RalreNex.Daemon.Windows.Bridge.Process
                     ProcessResult processResult = new ProcessResult();
                     processResult.id = process.GetId();
                     processResult.name = process.GetName();
-                    // The working directory comes from StartInfo, which only holds data for
-                    // processes started through that same object, so here it is usually empty.
                     processResult.fileName = process.GetFileName();
                     processResult.arguments = process.GetArguments();
+                    // The working directory comes from StartInfo, which only holds data for
+                    // processes started through that same object, so here it is usually empty.
                     processResult.workingDirectory = process.GetWorkingDirectory();
 
                     processResults.Add(processResult);
